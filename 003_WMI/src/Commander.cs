@@ -1,0 +1,27 @@
+using System;
+using System.Diagnostics;
+using System.Threading.Tasks;
+using WMI.PM4Py;
+
+namespace WMI
+{
+    public class Commander
+    {
+        /// <summary>
+        /// async void: callers cannot await completion or observe exceptions thrown after the first
+        /// await.
+        /// </summary>
+        public async void StartProgram()
+        {
+            Console.WriteLine("Do you want to apply Process Mining? (y/n)");
+            var applyProcessMining = Console.ReadLine() == "y";
+            var seriesCapture = new CaptureInitializer();
+
+            var logPath = await Task.Run(seriesCapture.Capture);
+
+
+            if (applyProcessMining)
+                PMCommander.RunProcessMining(logPath);
+        }
+    }
+}

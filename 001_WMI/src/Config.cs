@@ -21,13 +21,13 @@ namespace WMI
         /// </summary>
         public static string LOGS_DIR_PATH { get; } =
             Directory.GetParent(Environment.CurrentDirectory)
-            + "\\WMI-Enforcer\\logs\\";
+            + "/WMI-Enforcer/logs/";
 
         /// <summary>
         /// Same relative layout rule as the logs path.
         /// </summary>
         public static string PM4PY_SCRIPT_PATH { get; } =
             Directory.GetParent(Environment.CurrentDirectory)
-            + "\\WMI-Enforcer\\PM4Py\\PM4Py.py";
+            + "/WMI-Enforcer/PM4Py/PM4Py.py";
     }
 }

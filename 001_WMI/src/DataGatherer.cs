@@ -44,12 +44,15 @@ namespace WMI
             this.KernelTraceControl.ProcessStarted += DataGatherer_ProcessStarted;
             this.KernelTraceControl.ProcessStopped += DataGatherer_ProcessStopped;
             this.KernelTraceControl.FileOperation += DataGatherer_FileOperation;
+            // Tracing starts here, on its own task, so events flow while the user is still deciding.
+            Task.Run(KernelTraceControl.Start);
         }
         
         private void DataGatherer_FileOperation(FileIoEventData obj)
         {
-            // Every callback checks the flag so nothing is queued once the user has said Stop.
-            if (!Program.GatherData)
+            // Every callback checks the flag so nothing is queued once the user has said Stop, and
+            // waits for the DataProcessor that Commander sets just after the constructor.
+            if (!Program.GatherData || this.DataProcessor == null)
             {
                 return;
             }
@@ -67,7 +70,7 @@ namespace WMI
 
         private void DataGatherer_ProcessStarted(NtProcessStartData obj)
         {
-            if(!Program.GatherData)
+            if(!Program.GatherData || this.DataProcessor == null)
             {
                 return;
             }
@@ -84,7 +87,7 @@ namespace WMI
 
         private void DataGatherer_ProcessStopped(NtProcessStopData obj)
         {
-            if (!Program.GatherData)
+            if (!Program.GatherData || this.DataProcessor == null)
             {
                 return;
             }
@@ -100,8 +103,6 @@ namespace WMI
 
         public string Capture()
         {
-            // Tracing runs on its own task and is not awaited here.
-            var kernelTraceTask = Task.Run(KernelTraceControl.Start);
             var csvRecordsCallbackTask = this.CaptureDataFomCallbacks();
             // After CompleteAdding, any further Add from a late callback throws, so this must
             // follow GatherData being cleared.
@@ -112,10 +113,12 @@ namespace WMI
             this.StreamWriter = new StreamWriter(Config.LOGS_DIR_PATH + "Proc_" + rootProgram.EventTimeStamp + ".csv");
             using var csv = new CsvWriter(this.StreamWriter, CultureInfo.InvariantCulture);
             csv.WriteRecord(rootProgram);
+            csv.NextRecord();
             // The consuming loop ends once the queue is empty because adding is already complete.
             foreach (var wmiEvent in this.BlockingCollection.GetConsumingEnumerable())
             {
                 csv.WriteRecord(wmiEvent.Value.Item1);
+                csv.NextRecord();
             }
             return Config.LOGS_DIR_PATH + "Proc_" + rootProgram.EventTimeStamp + ".csv";
         }

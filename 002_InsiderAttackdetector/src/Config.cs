@@ -9,6 +9,11 @@ namespace InsiderAttackdetector
         public static string ACTIVITY { get { return "concept:name"; } }
         public static string TIMESTAMP { get { return "time:timestamp"; } }
 
+        /// <summary>
+        /// Event ticks count from 1601-01-01, as Windows FILETIME does.
+        /// </summary>
+        public static long START_DATE_TICKS { get { return new System.DateTime(1601, 1, 1).Ticks; } }
+
         public static int FLUSH_PERIOD { get { return 10000; } }
         /// <summary>
         /// Ends with a newline so data rows can be appended directly.
@@ -19,9 +24,9 @@ namespace InsiderAttackdetector
         /// Relative to the working directory, so these paths only resolve when run from the build
         /// output folder.
         /// </summary>
-        public static string SAFE_PROCESSES_PATH { get { return @"..\..\..\..\\SafeProcesses.txt"; } }
-        public static string LOGS_DIR_PATH { get { return @"..\..\..\..\\CurrentDatasets"; } }
-        public static string FINAL_LOG_PATH { get { return @"..\..\..\FinalLogFile.xes"; } }
-        public static string PM4PY_SCRIPT_PATH { get { return @"..\..\..\..\process_mining_script.py"; } }
+        public static string SAFE_PROCESSES_PATH { get { return "../../../../SafeProcesses.txt"; } }
+        public static string LOGS_DIR_PATH { get { return "../../../../CurrentDatasets"; } }
+        public static string FINAL_LOG_PATH { get { return "../../../FinalLogFile.xes"; } }
+        public static string PM4PY_SCRIPT_PATH { get { return "../../../../process_mining_script.py"; } }
     }
 }

@@ -24,8 +24,7 @@ namespace InsiderAttackdetector
                     GatherApplicationLogData()
                 };
 
-                // Blocks until both gather tasks end, which happens only once _isCapturing turns
-                // false elsewhere.
+                // Blocks until both gather tasks end: each ends when its reader has finished.
                 Task.WhenAll(captureTasks).Wait();
                 _isCapturing = false;
 
@@ -44,11 +43,10 @@ namespace InsiderAttackdetector
             var eventLogQuery = new EventLogQuery("Application", PathType.LogName);
             var eventLogReader = new EventLogReader(eventLogQuery);
 
-            ObserveEvents(eventLogReader);
+            var reader = ObserveEvents(eventLogReader);
 
-            // Keeps this task pending while the reader thread runs; the reader itself is never
-            // awaited.
-            while (_isCapturing)
+            // Keeps this task pending while the reader thread runs, or until capture stops.
+            while (_isCapturing && reader.IsAlive)
                 await Task.Delay(100);
         }
 
@@ -65,13 +63,13 @@ namespace InsiderAttackdetector
             var eventLogQuery = new EventLogQuery("Security", PathType.LogName, xmlQueryString);
             var eventLogReader = new EventLogReader(eventLogQuery);
 
-            ObserveEvents(eventLogReader);
+            var reader = ObserveEvents(eventLogReader);
 
-            while (_isCapturing)
+            while (_isCapturing && reader.IsAlive)
                 await Task.Delay(100);
         }
 
-        private void ObserveEvents(EventLogReader logReader)
+        private Thread ObserveEvents(EventLogReader logReader)
         {
             // ReadEvent blocks, so each log gets its own thread to keep the async tasks free.
             var thread = new Thread(() =>
@@ -80,6 +78,7 @@ namespace InsiderAttackdetector
             });
 
             thread.Start();
+            return thread;
         }
 
         private void EventHandler(Func<EventRecord> nextEvent)

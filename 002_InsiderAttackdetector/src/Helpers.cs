@@ -24,6 +24,14 @@ namespace InsiderAttackdetector
         }
 
         /// <summary>
+        /// Writes Config.CSV_HEADER, which ends in a newline, then the content to path.
+        /// </summary>
+        public static void CreateNewLogFile(string content, string path)
+        {
+            File.WriteAllText(path, Config.CSV_HEADER + content);
+        }
+
+        /// <summary>
         /// Fetches paths for all .csv files in the Config path. 
         /// </summary>
         /// <returns></returns>

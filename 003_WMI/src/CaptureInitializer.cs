@@ -10,14 +10,19 @@ namespace WMI
     public partial class CaptureInitializer : IDisposable
     {
         /// <summary>
-        /// Blocks the calling thread until both loops end; since neither loop ever completes,
-        /// logPath is never returned here.
+        /// Captures until the user types q and Enter; then the watcher stops, what is queued is
+        /// written and the log path is returned.
         /// </summary>
         public string Capture()
         {
             var consumerTask = CosumerAsync();
             var producerTask = ProducerAsync();
 
+            Console.WriteLine("Type 'q' and Enter to stop capturing!");
+            while (Console.ReadLine() != "q")
+            {
+            }
+            stopCapture.Cancel();
             Task.WaitAll(producerTask, consumerTask);
 
             return logPath;
@@ -35,15 +40,18 @@ namespace WMI
             };
             watcher.Query = new WqlEventQuery("Win32_ProcessStartTrace");
             watcher.Start();
-            await Task.Delay(Timeout.Infinite);
+            await Task.Delay(Timeout.Infinite, stopCapture.Token).ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
+            watcher.Stop();
         }
 
         private async Task CosumerAsync()
         {
+            bool stopping;
             do
             {
                 // Drains everything queued so far, then sleeps FLUSH_PERIOD, so lines reach the
-                // file in batches.
+                // file in batches; once capture stops, one last pass drains the rest.
+                stopping = stopCapture.IsCancellationRequested;
                 while (!eventsQueue.IsEmpty)
                 {
                     eventsQueue.TryDequeue(out string[] entryLine);
@@ -51,8 +59,8 @@ namespace WMI
                     File.AppendAllLines(logPath, entryLine);
                 }
 
-                await Task.Delay(Config.FLUSH_PERIOD);
-            } while (true);
+                await Task.Delay(Config.FLUSH_PERIOD, stopCapture.Token).ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
+            } while (!stopping);
         }
 
         public void Dispose()

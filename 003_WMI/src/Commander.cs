@@ -7,11 +7,7 @@ namespace WMI
 {
     public class Commander
     {
-        /// <summary>
-        /// async void: callers cannot await completion or observe exceptions thrown after the first
-        /// await.
-        /// </summary>
-        public async void StartProgram()
+        public async Task StartProgram()
         {
             Console.WriteLine("Do you want to apply Process Mining? (y/n)");
             var applyProcessMining = Console.ReadLine() == "y";

@@ -16,9 +16,9 @@ namespace WMI
         /// Header order matches the field order the producer writes for each line.
         /// </summary>
         public static string CSV_HEADER => $"{CASE_ID},{ACTIVITY},{TIMESTAMP}";
-        public static string SAFE_PROCESSES_PATH => @"..\..\..\..\Config\safe_processes.txt";
-        public static string LOGS_DIR_PATH => @"..\..\Logs";
-        public static string PM4PY_SCRIPT_PATH => @"..\..\..\..\WMICore\PM4Py\process_mining.py";
+        public static string SAFE_PROCESSES_PATH => "../../../../Config/safe_processes.txt";
+        public static string LOGS_DIR_PATH => "../../Logs";
+        public static string PM4PY_SCRIPT_PATH => "../../../../WMICore/PM4Py/process_mining.py";
 
     }
 }

@@ -9,8 +9,8 @@ namespace WMI
         {
             var commander = new Commander();
 
-            // StartProgram is async void, so Main does not wait for it to finish.
-            commander.StartProgram();
+            // Wait blocks Main until capture and mining have finished.
+            commander.StartProgram().Wait();
         }
     }
 }

@@ -57,8 +57,8 @@ namespace InsiderAttackdetector
 				System.Threading.Thread.Sleep(5_000);
             }
 
-			// The flush task is not awaited, so lines buffered since its last pass are not written
-			// here.
+			// Lines buffered since the flush task's last pass are written before returning.
+			await FlushLog();
 			return LOG_FILE_SAVE_PATH;
 		}
 

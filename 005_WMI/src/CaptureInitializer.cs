@@ -66,6 +66,8 @@ namespace WMI
             while (Console.ReadKey().KeyChar != 'q')
                 Thread.Sleep(5000);
 
+            // Lines buffered since the flush task's last pass are written before returning.
+            FlushLog().Wait();
             return filePathForLog;
         }
 
@@ -277,7 +279,7 @@ namespace WMI
 
         public void Dispose()
         {
-            // Stops the start watcher; buffered log text not yet flushed is not written here.
+            // Stops the start watcher; Capture has already written the buffered log text.
             StopWatchers();
         }
     }

@@ -18,7 +18,7 @@ namespace WMI
         /// </summary>
         public static int FLUSH_PERIOD => 20_000;
 
-        public static string CSV_HEADER => "logLineDescription,parentProcessId,processId,processName,creationTime,dateId" + Environment.NewLine;
+        public static string CSV_HEADER => "logLineDescription,processName,creationTime,dateId,parentProcessId,processId" + Environment.NewLine;
 
         /// <summary>
         /// Paths are resolved four levels above the current directory, so they depend on where the

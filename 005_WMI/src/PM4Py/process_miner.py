@@ -1,0 +1,1 @@
+../../../004_InsiderAttackdetector/src/PM4Py/process_miner.py

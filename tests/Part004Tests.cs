@@ -16,9 +16,7 @@ namespace Security.Tests
             File.WriteAllText(Path.Combine(root, "SafeProcesses.txt"), "System,tail\n");
             CopyMiner(root);
 
-            using var tool = new Tool("004_InsiderAttackdetector", runFolder, terminal: true);
-            tool.WaitFor("[3] Perform Process Mining");
-            tool.Type("2\n");
+            using var tool = Choose("004_InsiderAttackdetector", runFolder, "2");
             tool.WaitFor("Press 'q'");
             using var tail = Tool.Start("tail", "-f", "/dev/null");
             var sleep = Tool.Start("sleep", "2");
@@ -51,9 +49,7 @@ namespace Security.Tests
             File.WriteAllText(Path.Combine(bin, "dot"), "#!/bin/sh\nwhile [ $# -gt 0 ]; do [ \"$1\" = -o ] && out=$2; shift; done\ncat > \"$out.part\" && mv \"$out.part\" \"$out\"\n");
             File.SetUnixFileMode(Path.Combine(bin, "dot"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
 
-            using var tool = new Tool("004_InsiderAttackdetector", runFolder, terminal: true, path: bin);
-            tool.WaitFor("[3] Perform Process Mining");
-            tool.Type("3\n");
+            using var tool = Choose("004_InsiderAttackdetector", runFolder, "3", bin);
             tool.WaitFor("log-a.csv");
             tool.Type("1\n");
             tool.WaitFor("Wrong command! Try again.");
@@ -75,6 +71,17 @@ namespace Security.Tests
             Assert.Equal($"{family},13", processor.ProcessFamilyRelationShip(13, 10, false));
             Assert.Equal("", processor.ProcessFamilyRelationShip(12, 11, true));
             Assert.NotEqual(family, processor.ProcessFamilyRelationShip(12, 30, false).Split(',')[0]);
+        }
+
+        /// <summary>
+        /// 004's or 005's menu, in a terminal, with the action chosen.
+        /// </summary>
+        internal static Tool Choose(string part, string runFolder, string action, string path = null)
+        {
+            var tool = new Tool(part, runFolder, terminal: true, path: path);
+            tool.WaitFor("[3] Perform Process Mining");
+            tool.Type(action + "\n");
+            return tool;
         }
 
         internal static void CopyMiner(string root)

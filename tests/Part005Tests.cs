@@ -14,9 +14,7 @@ namespace Security.Tests
             File.WriteAllText(Path.Combine(root, "SafeProcesses.txt"), "System\n");
             Part004Tests.CopyMiner(root);
 
-            using var tool = new Tool("005_WMI", runFolder, terminal: true);
-            tool.WaitFor("[3] Perform Process Mining");
-            tool.Type("2\n");
+            using var tool = Part004Tests.Choose("005_WMI", runFolder, "2");
             tool.WaitFor("Press any key");
             var shell = Tool.Start("sh", "-c", "sleep 1 & sleep 1; wait");
             shell.WaitForExit();
@@ -41,19 +39,15 @@ namespace Security.Tests
         {
             var root = Tool.NewPartFolder(out var runFolder);
             Part004Tests.CopyMiner(root);
-            using (var tool = new Tool("005_WMI", runFolder, terminal: true))
+            using (var tool = Part004Tests.Choose("005_WMI", runFolder, "3"))
             {
-                tool.WaitFor("[3] Perform Process Mining");
-                tool.Type("3\n");
                 tool.WaitFor("No log files in selected directory!");
             }
 
             File.WriteAllText(Path.Combine(root, "log-a.csv"), "logLineDescription,processName,creationTime,dateId,parentProcessId,processId\n"
                 + "procStart,sh,12/01/2026 10:00:00,112,7,10\nprocStart,sleep,12/01/2026 10:00:01,112,7,11\n");
-            using (var tool = new Tool("005_WMI", runFolder, terminal: true))
+            using (var tool = Part004Tests.Choose("005_WMI", runFolder, "3"))
             {
-                tool.WaitFor("[3] Perform Process Mining");
-                tool.Type("3\n");
                 tool.WaitFor("log-a.csv");
                 tool.Type("1\n");
                 tool.WaitFor("Wrong command! Try again.");

@@ -16,7 +16,7 @@ namespace Stubs
 
     internal sealed class ProcPoller
     {
-        private Dictionary<int, ProcInfo> known = Read();
+        private Dictionary<int, ProcInfo> known = Read(new Dictionary<int, ProcInfo>());
 
         public IEnumerable<int> Pids => known.Keys;
 
@@ -25,20 +25,28 @@ namespace Stubs
         /// </summary>
         public (List<ProcInfo> Started, List<ProcInfo> Stopped) Next()
         {
-            var now = Read();
+            var now = Read(known);
             var started = now.Values.Where(p => !known.ContainsKey(p.Pid)).OrderBy(p => p.StartTime).ThenBy(p => p.Pid).ToList();
             var stopped = known.Values.Where(p => !now.ContainsKey(p.Pid)).ToList();
             known = now;
             return (started, stopped);
         }
 
-        private static Dictionary<int, ProcInfo> Read()
+        /// <summary>
+        /// The processes now running; those already known are taken over, only new ones are read.
+        /// </summary>
+        private static Dictionary<int, ProcInfo> Read(Dictionary<int, ProcInfo> known)
         {
             var processes = new Dictionary<int, ProcInfo>();
             foreach (var dir in Directory.EnumerateDirectories("/proc"))
             {
                 if (!int.TryParse(Path.GetFileName(dir), out var pid))
                     continue;
+                if (known.TryGetValue(pid, out var seen))
+                {
+                    processes[pid] = seen;
+                    continue;
+                }
                 try
                 {
                     // "pid (name) state ppid pgrp session ...", the start time being the 22nd field.

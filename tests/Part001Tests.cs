@@ -38,12 +38,30 @@ namespace Security.Tests
             // is_process_root,is_child_of_root,process_name,is_dll,command_line,operation,drive,folder,
             // filename,extension,file_size,file_version
             var rows = File.ReadAllLines(log).Select(l => l.Split(',')).ToList();
+            Assert.Equal(Config.CSV_HEADER, string.Join(",", rows[0]));
             var sleep = rows.Single(r => r[2] == "ProcessStart" && r[6] == bash.Id.ToString() && r[10] == "sleep");
             Assert.Equal(bash.Id.ToString(), sleep[1]);
             Assert.Equal("True", sleep[9]);
             Assert.Contains(rows, r => r[2] == "ProcessStop" && r[7] == sleep[7] && r[1] == sleep[1]);
             var create = rows.Single(r => r[2] == "Create" && r[7] == sleep[7] && r[16] == "somefile.txt");
             Assert.Equal(new[] { root, "somefile.txt", ".txt", "6" }, create.Skip(15).Take(4));
+        }
+
+        [Fact]
+        public void Stopping_before_any_event_still_writes_a_log_with_its_header()
+        {
+            var root = Tool.NewPartFolder(out _);
+            Directory.CreateDirectory(Path.Combine(root, "WMI-Enforcer", "logs"));
+
+            using var tool = new Tool("001_WMI", Path.Combine(root, "src"));
+            tool.WaitFor("Please say");
+            tool.Type("Stop\n");
+            tool.WaitFor("Select files to delete");
+            tool.Type("none\n");
+            var output = tool.WaitForExit();
+
+            var log = Regex.Match(output, @"Log available at (\S+)").Groups[1].Value;
+            Assert.Equal(Config.CSV_HEADER, File.ReadAllLines(log).First());
         }
 
         [Fact]

@@ -40,6 +40,13 @@ namespace Security.Tests
         {
             var root = Tool.NewPartFolder(out var runFolder);
             CopyMiner(root);
+            using (var empty = Choose("004_InsiderAttackdetector", runFolder, "3"))
+            {
+                empty.WaitFor("No log files in selected directory!");
+                System.Threading.Thread.Sleep(500);
+                Assert.DoesNotContain("Choose logfile", empty.Output);
+            }
+
             File.WriteAllText(Path.Combine(root, "log-a.csv"), "logLineDescription,processName,creationTime,parentProcessId,processId\n"
                 + "procStart,cmd,12/01/2026 10:00:02,7,11\nprocStart,explorer,12/01/2026 10:00:00,7,10\n"
                 + "procStart,explorer,12/01/2026 10:00:00,8,20\nprocStart,cmd,12/01/2026 10:00:01,8,21\n"
@@ -71,6 +78,8 @@ namespace Security.Tests
             Assert.Equal($"{family},13", processor.ProcessFamilyRelationShip(13, 10, false));
             Assert.Equal("", processor.ProcessFamilyRelationShip(12, 11, true));
             Assert.NotEqual(family, processor.ProcessFamilyRelationShip(12, 30, false).Split(',')[0]);
+            // The root 10 never stopped, and its id comes back for a new process.
+            Assert.NotEqual(family, processor.ProcessFamilyRelationShip(10, 40, false).Split(',')[0]);
         }
 
         /// <summary>

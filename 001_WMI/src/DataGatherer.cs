@@ -107,20 +107,26 @@ namespace WMI
             // After CompleteAdding, any further Add from a late callback throws, so this must
             // follow GatherData being cleared.
             this.BlockingCollection.CompleteAdding();
-            // The first queued event names the file; with an empty queue rootProgram is null and
-            // the next line throws.
+            // The first queued event names the file; with an empty queue the current time does, and
+            // the log holds only its header.
             var rootProgram = this.BlockingCollection.TryTake(out var wmiEventFirst) ? wmiEventFirst.Value.Item1 : null;
-            this.StreamWriter = new StreamWriter(Config.LOGS_DIR_PATH + "Proc_" + rootProgram.EventTimeStamp + ".csv");
+            var logTimeStamp = rootProgram?.EventTimeStamp ?? DateTime.UtcNow.Ticks;
+            this.StreamWriter = new StreamWriter(Config.LOGS_DIR_PATH + "Proc_" + logTimeStamp + ".csv");
             using var csv = new CsvWriter(this.StreamWriter, CultureInfo.InvariantCulture);
-            csv.WriteRecord(rootProgram);
+            csv.WriteField(Config.CSV_HEADER, false);
             csv.NextRecord();
+            if (rootProgram != null)
+            {
+                csv.WriteRecord(rootProgram);
+                csv.NextRecord();
+            }
             // The consuming loop ends once the queue is empty because adding is already complete.
             foreach (var wmiEvent in this.BlockingCollection.GetConsumingEnumerable())
             {
                 csv.WriteRecord(wmiEvent.Value.Item1);
                 csv.NextRecord();
             }
-            return Config.LOGS_DIR_PATH + "Proc_" + rootProgram.EventTimeStamp + ".csv";
+            return Config.LOGS_DIR_PATH + "Proc_" + logTimeStamp + ".csv";
         }
 
         private async Task CaptureDataFomCallbacks()

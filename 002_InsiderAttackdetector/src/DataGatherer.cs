@@ -41,7 +41,7 @@ namespace InsiderAttackdetector
         private async Task GatherApplicationLogData()
         {
             var eventLogQuery = new EventLogQuery("Application", PathType.LogName);
-            var eventLogReader = new EventLogReader(eventLogQuery);
+            using var eventLogReader = new EventLogReader(eventLogQuery);
 
             var reader = ObserveEvents(eventLogReader);
 
@@ -61,7 +61,7 @@ namespace InsiderAttackdetector
             + "</QueryList>";
 
             var eventLogQuery = new EventLogQuery("Security", PathType.LogName, xmlQueryString);
-            var eventLogReader = new EventLogReader(eventLogQuery);
+            using var eventLogReader = new EventLogReader(eventLogQuery);
 
             var reader = ObserveEvents(eventLogReader);
 

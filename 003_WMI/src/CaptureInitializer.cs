@@ -31,7 +31,7 @@ namespace WMI
         private async Task ProducerAsync()
         {
 
-            ManagementEventWatcher watcher = new ManagementEventWatcher();
+            using ManagementEventWatcher watcher = new ManagementEventWatcher();
             watcher.EventArrived += (s, e) =>
             {
                 // Each event becomes one CSV line of process ID, process name and local capture

@@ -39,7 +39,8 @@ namespace InsiderAttackdetector
 
 						case 3:
 							var path = GetProcessMiningData();
-							RunProcessMining(path);
+							if (path != null)
+								RunProcessMining(path);
 							return;
 					}
 				}
@@ -59,10 +60,12 @@ namespace InsiderAttackdetector
         {
 			var logFiles = Helpers.GetLogFilePaths();
 
-			// An empty folder is only reported; the prompt below still loops, and no index is
-			// accepted while the list is empty.
+			// An empty folder is reported and there is no log to choose.
 			if (!logFiles.Any())
+			{
 				Console.WriteLine("No log files in selected directory!");
+				return null;
+			}
 
 			var stringFilePaths = Helpers.GetStringFromLogFilePaths(logFiles);
 

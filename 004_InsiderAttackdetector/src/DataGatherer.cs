@@ -121,16 +121,23 @@ namespace InsiderAttackdetector
 			{
 				// Only start events reach the CSV; stop events are printed and update the family
 				// map.
-				log.Append("procStart," + message + Environment.NewLine);
+				lock (log)
+					log.Append("procStart," + message + Environment.NewLine);
 				Console.WriteLine("Process started: " + message);
 			}
 		}
 
 		private async Task FlushLog()
 		{
-			// Appends the buffered lines, then clears the buffer for the next period.
-			await File.AppendAllTextAsync(LOG_FILE_SAVE_PATH, log.ToString());
-			log.Clear();
+			// Takes the buffered lines and clears the buffer for the next period in one step, so no
+			// line appended meanwhile is lost, then appends them.
+			string lines;
+			lock (log)
+			{
+				lines = log.ToString();
+				log.Clear();
+			}
+			await File.AppendAllTextAsync(LOG_FILE_SAVE_PATH, lines);
 		}
 
 		private async Task InitiateFlush()

@@ -13,41 +13,45 @@ namespace InsiderAttackdetector
 
         public string ProcessFamilyRelationShip(int child, int parent, bool isStop)
         {
-			if (isStop)
-            {
-				// On stop, only the child entry is removed; a parent added as a root stays.
-				if (familyDict.TryGetValue(child, out int id))
-				{
-					familyDict.Remove(child);
-				}
-
-				return "";
-            }
-
-			if (familyDict.TryGetValue(parent, out int parentFamilyId))
+			// The start and stop watchers call in on their own threads.
+			lock (familyDict)
 			{
-				// Dictionary.Add throws if this child id is already present.
-				familyDict.Add(child, parentFamilyId);
-				return $"{parentFamilyId},{child}";
-			}
-			else
-			{
-				int id;
-				lock (rnd)  // Could make issues, without lock.
+				if (isStop)
+	            {
+					// On stop, only the child entry is removed; a parent added as a root stays.
+					if (familyDict.TryGetValue(child, out int id))
+					{
+						familyDict.Remove(child);
+					}
+
+					return "";
+	            }
+
+				if (familyDict.TryGetValue(parent, out int parentFamilyId))
 				{
-					// Example: parent 40 gives id = random + 4000; large parent ids can overflow
-					// int and wrap.
-					id = rnd.Next() + (parent * 100);   // Sprema se ID, kao spajalica relacije. Ovako je umanjena mogućnost koincidencije.
-					familyDict.Add(child, id);
-
-					// The parent gets the same family id, so its later children inherit it.
-					if (!familyDict.ContainsKey(parent))
-                    {
-						familyDict.Add(parent, id);
-                    }
+					// A reused child id takes its new family in place of the old entry.
+					familyDict[child] = parentFamilyId;
+					return $"{parentFamilyId},{child}";
 				}
+				else
+				{
+					int id;
+					lock (rnd)  // Could make issues, without lock.
+					{
+						// Example: parent 40 gives id = random + 4000; large parent ids can overflow
+						// int and wrap.
+						id = rnd.Next() + (parent * 100);   // Sprema se ID, kao spajalica relacije. Ovako je umanjena mogućnost koincidencije.
+						familyDict[child] = id;
 
-				return $"{id},{child}";
+						// The parent gets the same family id, so its later children inherit it.
+						if (!familyDict.ContainsKey(parent))
+	                    {
+							familyDict.Add(parent, id);
+	                    }
+					}
+
+					return $"{id},{child}";
+				}
 			}
         }
     }

@@ -103,7 +103,8 @@ namespace WMI
         {
             if (GetMessageAllAttributes(e, out var message))
             {
-                log.Append($"procStop,{message}{Environment.NewLine}");
+                lock (log)
+                    log.Append($"procStop,{message}{Environment.NewLine}");
                 Console.WriteLine("Process stopped: " + message);
             }
         }
@@ -112,7 +113,8 @@ namespace WMI
         {
             if (GetMessageAllAttributes(e, out var message))
             {
-                log.Append($"procStart,{message}{Environment.NewLine}");
+                lock (log)
+                    log.Append($"procStart,{message}{Environment.NewLine}");
                 Console.WriteLine("Process started: " + message);
             }
         }
@@ -244,12 +246,18 @@ namespace WMI
 
 
         /// <summary>
-        /// Text appended between ToString and Clear is discarded with the clear.
+        /// The buffer is read and cleared under its lock, so text appended meanwhile waits for the
+        /// next flush.
         /// </summary>
         private async Task FlushLog()
         {
-            await File.AppendAllTextAsync(filePathForLog, log.ToString());
-            log.Clear();
+            string lines;
+            lock (log)
+            {
+                lines = log.ToString();
+                log.Clear();
+            }
+            await File.AppendAllTextAsync(filePathForLog, lines);
         }
         private async Task InitiateFlush()
         {

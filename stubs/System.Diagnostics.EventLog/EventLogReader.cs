@@ -39,7 +39,7 @@ namespace System.Diagnostics.Eventing.Reader
         public DateTime? TimeCreated { get; init; }
     }
 
-    public class EventLogReader
+    public class EventLogReader : IDisposable
     {
         private readonly IEnumerator<EventRecord> records;
 
@@ -58,6 +58,8 @@ namespace System.Diagnostics.Eventing.Reader
         /// The next record, or null at the end of the log.
         /// </summary>
         public EventRecord ReadEvent() => records.MoveNext() ? records.Current : null;
+
+        public void Dispose() => records.Dispose();
 
         private static EventRecord Parse(string line)
         {

@@ -70,7 +70,7 @@ namespace System.Management
 
     public delegate void EventArrivedEventHandler(object sender, EventArrivedEventArgs e);
 
-    public class ManagementEventWatcher
+    public class ManagementEventWatcher : IDisposable
     {
         private Thread thread;
         private volatile bool watching;
@@ -109,6 +109,8 @@ namespace System.Management
             watching = false;
             thread?.Join();
         }
+
+        public void Dispose() => Stop();
 
         /// <summary>
         /// Raises one event with WMI's properties in WMI's order; a process's exit status can't be

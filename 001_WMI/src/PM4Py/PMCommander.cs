@@ -6,13 +6,12 @@ namespace WMI.PM4Py
     {
         public static void RunProcessMining(string logPath)
         {
-            // The script path itself is the executable, so starting relies on the .py file
-            // association.
-            var proc = new Process
+            // The script is run by "python", found through PATH, with the log path as its argument.
+            using var proc = new Process
             {
                 StartInfo = {
-                    FileName = Config.PM4PY_SCRIPT_PATH, 
-                    ArgumentList = { logPath }
+                    FileName = "python",
+                    ArgumentList = { Config.PM4PY_SCRIPT_PATH, logPath }
                 }
             };
 

@@ -11,7 +11,7 @@ namespace WMI.PM4Py
             // Registering the code-pages provider is required on .NET 5 before GetEncoding(866)
             // can succeed.
             System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
-            var process = new Process()
+            using var process = new Process()
             {
                 StartInfo = new ProcessStartInfo()
                 {

@@ -18,7 +18,7 @@ namespace InsiderAttackdetector.PM4Py
 			startInfo.ArgumentList.Add(Config.ACTIVITY);
 			startInfo.ArgumentList.Add(Config.TIMESTAMP);
 			// Not awaited; Commander prints "Finished..." while the script may still be running.
-			Process.Start(startInfo);
+			using var process = Process.Start(startInfo);
 		}
     }
 }

@@ -21,8 +21,8 @@ namespace WMI.PM4Py
             startInfo.ArgumentList.Add(Config.ACTIVITY);
             startInfo.ArgumentList.Add(Config.TIMESTAMP);
 
-            // start process
-            Process.Start(startInfo);
+            // start process; disposing releases its handle, the script runs on
+            using var process = Process.Start(startInfo);
         }
     }
 }

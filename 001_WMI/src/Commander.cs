@@ -19,11 +19,11 @@ namespace WMI
 
             Console.WriteLine("Please say \"Start\" to start the data collection, or \"Stop\" to end it.");
             // ReadLine runs on the thread pool so the await does not block the caller's thread.
-            var line = await Task<string>.Run(Console.ReadLine);
+            var line = await Task.Run(Console.ReadLine);
             while (line != "Stop")
             {
                 Console.WriteLine("Please say \"Start\" to start the data collection, or \"Stop\" to end it.");
-                line = await Task<string>.Run(Console.ReadLine);
+                line = await Task.Run(Console.ReadLine);
             }
 
             // Clearing the flag first makes the trace callbacks drop new events before Capture
@@ -37,13 +37,13 @@ namespace WMI
             Console.Write($"\nSelect files to delete: all / none / {filesAsString}");
 
             // Delete any unneeded files
-            line = await Task<string>.Run(Console.ReadLine);
+            line = await Task.Run(Console.ReadLine);
             // A single file name is accepted only if it matches one of the listed names exactly,
             // case included.
             while (line != "all" && line != "none" && files.IndexOf(line) == -1)
             {
                 Console.Write($"\nSelect files to delete: all / none / {filesAsString}");
-                line = await Task<string>.Run(Console.ReadLine);
+                line = await Task.Run(Console.ReadLine);
             }
 
             Console.WriteLine();

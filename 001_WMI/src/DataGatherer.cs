@@ -33,8 +33,8 @@ namespace WMI
         /// Passed by ref so the processor can carry partial state across consecutive file operation
         /// callbacks.
         /// </summary>
-        private string remainder1_FileOp;
-        private string remainder2_FileOp;
+        private string previousFileName;
+        private string previousFileOperation;
         public DataGatherer()
         {
             this.BlockingCollection = new BlockingCollection<KeyValuePair<EventType, (WmiEvent, bool)>>();
@@ -60,8 +60,8 @@ namespace WMI
                 obj.ProcessId,
                 obj.FileName,
                 obj.FileOperation,
-                ref this.remainder1_FileOp,
-                ref this.remainder2_FileOp
+                ref this.previousFileName,
+                ref this.previousFileOperation
             );
             // A null record means the processor filtered the event out.
             if(csvRecord != null)
@@ -103,7 +103,7 @@ namespace WMI
 
         public string Capture()
         {
-            var csvRecordsCallbackTask = this.CaptureDataFomCallbacks();
+            _ = this.CaptureDataFromCallbacks();
             // After CompleteAdding, any further Add from a late callback throws, so this must
             // follow GatherData being cleared.
             this.BlockingCollection.CompleteAdding();
@@ -129,7 +129,7 @@ namespace WMI
             return Config.LOGS_DIR_PATH + "Proc_" + logTimeStamp + ".csv";
         }
 
-        private async Task CaptureDataFomCallbacks()
+        private async Task CaptureDataFromCallbacks()
         {
             var writeCount = 0;
             var autoEvent = new AutoResetEvent(false);

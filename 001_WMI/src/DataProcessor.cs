@@ -65,14 +65,13 @@ namespace WMI
 
         /// <summary>
         /// A row for a file operation of a known process. Null when filtered out: the process is not in
-        /// ProcHierarchy, or the same operation on the same file came just before (remainder1 and
-        /// remainder2 carry the previous operation's file name and operation).
+        /// ProcHierarchy, or the same operation on the same file came just before.
         /// </summary>
-        public WmiEvent ProcessFileOperation(int processId, string fileName, string operation, ref string remainder1, ref string remainder2)
+        public WmiEvent ProcessFileOperation(int processId, string fileName, string operation, ref string previousFileName, ref string previousFileOperation)
         {
-            var repeated = fileName == remainder1 && operation == remainder2;
-            remainder1 = fileName;
-            remainder2 = operation;
+            var repeated = fileName == previousFileName && operation == previousFileOperation;
+            previousFileName = fileName;
+            previousFileOperation = operation;
             if (repeated || !ProcHierarchy.TryGetValue(processId, out var start))
                 return null;
 

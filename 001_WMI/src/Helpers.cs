@@ -12,7 +12,7 @@ namespace WMI
             try
             {
                 // Ticks outside the DateTime range throw, which lands in the fallback below.
-                var dt = new DateTime((long)ticks);
+                var dt = new DateTime(ticks);
                 return dt.ToLocalTime();
             }
             catch (Exception e)

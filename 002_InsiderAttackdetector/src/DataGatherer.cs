@@ -74,14 +74,14 @@ namespace InsiderAttackdetector
             // ReadEvent blocks, so each log gets its own thread to keep the async tasks free.
             var thread = new Thread(() =>
             {
-                EventHandler(logReader.ReadEvent);
+                ReadEvents(logReader.ReadEvent);
             });
 
             thread.Start();
             return thread;
         }
 
-        private void EventHandler(Func<EventRecord> nextEvent)
+        private void ReadEvents(Func<EventRecord> nextEvent)
         {
             try
             {
@@ -98,7 +98,7 @@ namespace InsiderAttackdetector
                             break;
 
                         // Records without a process id are skipped.
-                        if (record.ProcessId is Int32 || record.ProcessId is int)
+                        if (record.ProcessId is int)
                             DataProcessor.AddNewRecord(record);
                     }
                     catch (Exception)

@@ -37,7 +37,7 @@ namespace InsiderAttackdetector
         /// </summary>
         public string ProcessFamilyRelationShip(int child, int parent, bool isStop)
         {
-            var returnString = isStop == true ? "STOP family," : "RUN family,";
+            var returnString = isStop ? "STOP family," : "RUN family,";
 
             returnString += $"3.{ child * parent },0,5.93827e+12";
 

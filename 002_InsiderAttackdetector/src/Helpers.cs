@@ -9,7 +9,7 @@ namespace InsiderAttackdetector
         public static DateTime GetDateFromTicks(long ticks)
         {
             // Ticks here are 100 ns units: 25,000,000 ticks adds 2.5 seconds to the start date.
-            return (new DateTime(Config.START_DATE_TICKS)).AddSeconds((double)ticks / 10000000);
+            return (new DateTime(Config.START_DATE_TICKS)).AddSeconds((double)ticks / TimeSpan.TicksPerSecond);
         }
 
         /// <summary>

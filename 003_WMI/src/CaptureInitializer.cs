@@ -15,7 +15,7 @@ namespace WMI
         /// </summary>
         public string Capture()
         {
-            var consumerTask = CosumerAsync();
+            var consumerTask = ConsumerAsync();
             var producerTask = ProducerAsync();
 
             Console.WriteLine("Type 'q' and Enter to stop capturing!");
@@ -44,7 +44,7 @@ namespace WMI
             watcher.Stop();
         }
 
-        private async Task CosumerAsync()
+        private async Task ConsumerAsync()
         {
             bool stopping;
             do

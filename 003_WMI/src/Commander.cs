@@ -11,9 +11,9 @@ namespace WMI
         {
             Console.WriteLine("Do you want to apply Process Mining? (y/n)");
             var applyProcessMining = Console.ReadLine() == "y";
-            var seriesCapture = new CaptureInitializer();
+            var captureInitializer = new CaptureInitializer();
 
-            var logPath = await Task.Run(seriesCapture.Capture);
+            var logPath = await Task.Run(captureInitializer.Capture);
 
 
             if (applyProcessMining)

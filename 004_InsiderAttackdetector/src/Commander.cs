@@ -92,10 +92,10 @@ namespace InsiderAttackdetector
 			string logPath;
 
 			// Disposing the gatherer stops both WMI watchers once Capture returns.
-			using (DataGatherer captureInitializer = new DataGatherer())
+			using (DataGatherer dataGatherer = new DataGatherer())
 			{
 				Console.WriteLine("Starting logger...");
-				logPath = await captureInitializer.Capture();
+				logPath = await dataGatherer.Capture();
 				Console.WriteLine("Ending logging...");
 			}
 

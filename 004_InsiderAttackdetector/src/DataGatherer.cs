@@ -98,10 +98,10 @@ namespace InsiderAttackdetector
 		private ManagementEventWatcher GetEventWatcher(string query, EventArrivedEventHandler eventHandler)
         {
 			WqlEventQuery wmiEventQuery = new WqlEventQuery(query);
-			var processStartEventWatcher = new ManagementEventWatcher(wmiEventQuery);
-			processStartEventWatcher.EventArrived += eventHandler;
+			var eventWatcher = new ManagementEventWatcher(wmiEventQuery);
+			eventWatcher.EventArrived += eventHandler;
 
-			return processStartEventWatcher;
+			return eventWatcher;
         }
 
 		private void ProcessStop_EventArrived(object sender, EventArrivedEventArgs e)

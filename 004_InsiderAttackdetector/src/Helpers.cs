@@ -29,8 +29,8 @@ namespace InsiderAttackdetector
 		public static List<string> GetLogFilePaths()
         {
 			DirectoryInfo d = new DirectoryInfo(Config.LOGS_DIR_PATH);
-			var Files = d.GetFiles("*.csv"); 
-			return Files.Select(m => m.FullName).ToList();
+			var files = d.GetFiles("*.csv"); 
+			return files.Select(m => m.FullName).ToList();
         }
 
 		public static string GetStringFromLogFilePaths(List<string> files)

@@ -161,8 +161,8 @@ namespace WMI
 
             // Stay -1 if the event has no ParentProcessID or ProcessID property, and -1 is then
             // stored in the parent map like any other ID.
-            int oldRoot = -1;
-            int process = -1;
+            int parentId = -1;
+            int processId = -1;
 
             // Output column order follows the order of the WMI properties, with root and process
             // IDs always appended last.
@@ -170,11 +170,11 @@ namespace WMI
             {
                 if (prop.Name == "ParentProcessID")
                 {
-                    oldRoot = int.Parse(prop.Value.ToString());
+                    parentId = int.Parse(prop.Value.ToString());
                 }
                 else if (prop.Name == "ProcessID")
                 {
-                    process = int.Parse(prop.Value.ToString());
+                    processId = int.Parse(prop.Value.ToString());
                 }
                 else
                 {
@@ -218,16 +218,16 @@ namespace WMI
             // grouped under the first ancestor seen. Otherwise the parent becomes its own root,
             // e.g. parent 400 starting 512 records 400,512 and later children of 512 also record
             // 400.
-            if (parentship.TryGetValue(oldRoot, out root))
+            if (parentship.TryGetValue(parentId, out root))
             {
-                parentship[process] = root;
-                messageBuilder.Append($"{root},{process}");
+                parentship[processId] = root;
+                messageBuilder.Append($"{root},{processId}");
             }
             else
             {
-                parentship[process] = oldRoot;
-                parentship[oldRoot] = oldRoot;
-                messageBuilder.Append($"{oldRoot},{process}");
+                parentship[processId] = parentId;
+                parentship[parentId] = parentId;
+                messageBuilder.Append($"{parentId},{processId}");
             }
             
 

@@ -18,10 +18,10 @@ namespace WMI
                                 " [2] Start logging and Process Mining\n" +
                                 " [3] Perform Process Mining");
 
-                var commmand = Console.ReadLine();
+                var command = Console.ReadLine();
                 // Any number outside 1 to 3 re-prompts; a valid choice runs once and then the
                 // program exits.
-                if (int.TryParse(commmand, out int result) && result <= 3 && result >= 1)
+                if (int.TryParse(command, out int result) && result <= 3 && result >= 1)
                 {
                     switch (result)
                     {
@@ -59,10 +59,10 @@ namespace WMI
                 Console.WriteLine("Choose logfile:\n" +
                     message);
 
-                var commmand = Console.ReadLine();
+                var command = Console.ReadLine();
                 // Indexes are zero-based and match the numbers printed by
                 // GetStringFromLogFilePaths.
-                if (int.TryParse(commmand, out int result) && result < logFiles.Count && result >= 0)
+                if (int.TryParse(command, out int result) && result < logFiles.Count && result >= 0)
                 {
                     PMCommander.RunProcessMining(logFiles[result]);
 
@@ -76,12 +76,12 @@ namespace WMI
         private string GetStringFromLogFilePaths(List<string> files)
         {
             var builder = new StringBuilder();
-            for (int i = 0; i < files.Count();i++)
+            for (int i = 0; i < files.Count; i++)
             {
                 // Shows only the file name after the last backslash; with no backslash the index
                 // is -1 and the whole path is kept.
-                var lastIndexOfDash = files[i].LastIndexOf("\\");
-                builder.Append($"[{i}] {files[i].Substring(lastIndexOfDash + 1, files[i].Length - lastIndexOfDash - 1)}\n");
+                var lastIndexOfBackslash = files[i].LastIndexOf("\\");
+                builder.Append($"[{i}] {files[i].Substring(lastIndexOfBackslash + 1, files[i].Length - lastIndexOfBackslash - 1)}\n");
             }
 
             return builder.ToString();

@@ -110,8 +110,8 @@ namespace WMI
             // The first queued event names the file; with an empty queue the current time does, and
             // the log holds only its header.
             var rootProgram = this.BlockingCollection.TryTake(out var wmiEventFirst) ? wmiEventFirst.Value.Item1 : null;
-            var logTimeStamp = rootProgram?.EventTimeStamp ?? DateTime.UtcNow.Ticks;
-            this.StreamWriter = new StreamWriter(Config.LOGS_DIR_PATH + "Proc_" + logTimeStamp + ".csv");
+            var logPath = Config.LOGS_DIR_PATH + "Proc_" + (rootProgram?.EventTimeStamp ?? DateTime.UtcNow.Ticks) + ".csv";
+            this.StreamWriter = new StreamWriter(logPath);
             using var csv = new CsvWriter(this.StreamWriter, CultureInfo.InvariantCulture);
             csv.WriteField(Config.CSV_HEADER, false);
             csv.NextRecord();
@@ -126,7 +126,7 @@ namespace WMI
                 csv.WriteRecord(wmiEvent.Value.Item1);
                 csv.NextRecord();
             }
-            return Config.LOGS_DIR_PATH + "Proc_" + logTimeStamp + ".csv";
+            return logPath;
         }
 
         private async Task CaptureDataFromCallbacks()
